@@ -37,6 +37,7 @@ namespace AllCoinProgram
             
             InitSavedConfigFile();
             ShowLanguageSelection();
+            InitWarningInformation();
             ClientBaseActionSetting();
 
             this.Loaded += MainWindowLoaded;
@@ -248,7 +249,9 @@ namespace AllCoinProgram
             this.PreventSleep();
 
             // The loading window must exist before the exchange tasks start, because every list
-            // insert calls SetProgressBar on one of nW's progress bars.
+            // insert calls SetProgressBar on one of nW's progress bars. Loading lasts until that
+            // window closes.
+            CMN_VAR.isApiLoading = true;
             ApiLoadingWindow();
             await MyServerWait();
 
@@ -549,14 +552,14 @@ namespace AllCoinProgram
             Task.Run(() =>
             {
                 CMN_VAR.AllExchangesCoinList[DF.BINANCE] = BinanceAPI_WithoutKey.Binance_GetAllCoinNameOnlyUSDT();
-                Task.Run(() => BinanceWebsocket.BinanceWebsocketSTART(CMN_VAR.AllExchangesCoinList[DF.BINANCE], USDT_Futures: false));  // 바이낸스 웹소켓에서 감시할 코인이름 넘기기
+                Task.Run(() => BinanceWebsocket.BinanceWebsocketSTART(CMN_VAR.AllExchangesCoinList[DF.BINANCE], futures: false));  // 바이낸스 웹소켓에서 감시할 코인이름 넘기기
                 InitBinanceUSDT(CMN_VAR.AllExchangesCoinList[DF.BINANCE], futures: false);
 
             });
             Task.Run(() =>
             {
                 CMN_VAR.AllExchangesCoinList[DF.BINANCE_FUTURES] = BinanceAPI_WithoutKey.Binance_GetAllCoinNameOnlyUSDT_Futures();
-                Task.Run(() => BinanceWebsocket.BinanceWebsocketSTART(CMN_VAR.AllExchangesCoinList[DF.BINANCE_FUTURES], USDT_Futures: true));  // 바이낸스 웹소켓에서 감시할 코인이름 넘기기
+                Task.Run(() => BinanceWebsocket.BinanceWebsocketSTART(CMN_VAR.AllExchangesCoinList[DF.BINANCE_FUTURES], futures: true));  // 바이낸스 웹소켓에서 감시할 코인이름 넘기기
                 InitBinanceUSDT(CMN_VAR.AllExchangesCoinList[DF.BINANCE_FUTURES], futures: true);
             });
         }

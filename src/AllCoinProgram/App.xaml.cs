@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace AllCoinProgram
+{
+    public partial class App : Application
+    {
+    }
+}

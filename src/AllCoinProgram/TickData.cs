@@ -1,0 +1,9 @@
+using System;
+
+namespace AllCoinProgram
+{
+    public class TickData
+    {
+        public DateTime Time { get; set; }
+    }
+}
