@@ -80,6 +80,7 @@ namespace AllCoinProgram
             // requestCount is shared without locking and is incremented only on the dispatcher
             // thread, so the 20-per-second throttle is approximate.
             int maxRequestsPerSecond = 20;
+            int maxErrorsPerSymbol = 10;
             TimeSpan delay = TimeSpan.FromSeconds(1);
 
             ConcurrentDictionary<string, int> ErrDic = new();
@@ -167,6 +168,15 @@ namespace AllCoinProgram
                             // Counts consecutive HTTP failures; only the third and later ones are
                             // logged.
                             ErrDic[instrumentName] = ++errCnt;
+                            // A symbol that still fails after maxErrorsPerSymbol tries, such as a
+                            // delisted pair, is left out of the result, so it stops holding back
+                            // the other symbols and the method can end.
+                            if (errCnt >= maxErrorsPerSymbol)
+                            {
+                                Console.WriteLine("Bitget Error fetching OHLC data for " + instrumentName + ": " + ex.Message + ". Skipped.");
+                                ErrDic.TryRemove(instrumentName, out _);
+                                break;
+                            }
                             if (ErrDic[instrumentName] >= 3)
                                 Console.WriteLine("Bitget Error fetching OHLC data for " + instrumentName + ": " + ex.Message + ". Retrying in 1 sec...");
 

@@ -125,6 +125,11 @@ namespace AllCoinProgram
         // PING 메시지 전송 메서드
         private void SendPing()
         {
+            // A socket that failed to connect or has closed is not pinged: Send would throw on
+            // the timer's thread and end the process.
+            if (webSocket.ReadyState != WebSocketState.Open)
+                return;
+
             // A missing pong is only logged: the ping is still sent and the connection stays open.
             // The value shown is seconds since any message arrived.
             if (awaitingPong)

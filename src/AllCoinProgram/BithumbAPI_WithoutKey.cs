@@ -102,7 +102,7 @@ public static class BithumbAPI_WithoutKey
         string url = "https://api.bithumb.com/public/ticker/ALL_KRW";
         
         // WebClient 객체 생성 및 GET 요청
-        WebClient proxy = new WebClient();
+        using WebClient proxy = new WebClient();
         string response = proxy.DownloadString(url);
 
         // JSON 파싱

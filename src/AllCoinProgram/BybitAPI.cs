@@ -79,18 +79,19 @@ public class BybitAPI
 
         var tasks = new List<Task>();
 
-        var client = new HttpClient();
+        using var client = new HttpClient();
         foreach (var instrumentName in instrumentList)
         {
             tasks.Add(Task.Run(async () =>
             {
                 try
                 {
-                    var url = $"{BaseUrl}/v5/market/kline?category={instType}&symbol={instrumentName}&interval=1";
+                    var url = $"{BaseUrl}/v5/market/kline?category={instType}&symbol={instrumentName}&interval=D";
                     var response = await client.GetStringAsync(url);
                     JObject data = JObject.Parse(response);
-                    // Only the first row of the list is used. Its fields are parsed from strings
-                    // in the order start time, open, high, low, close.
+                    // Only the first row of the list is used: the daily candle open since 00:00
+                    // UTC (09:00 KST), whose close is the last price. Its fields are parsed from
+                    // strings in the order start time, open, high, low, close.
                     JArray result = (JArray)data["result"]["list"];
 
                     var currentTime = DateTime.Now;

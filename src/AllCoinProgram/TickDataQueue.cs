@@ -21,9 +21,13 @@ namespace AllCoinProgram
         {
             var thresholdTime = DateTime.Now.AddMinutes(-1);
             // Stops at the first recent tick, so ticks added out of time order can stay behind it.
-            while (_queue.TryPeek(out TickData tickData) && tickData.Time < thresholdTime)
+            // The lock keeps two trimming threads from both dequeuing after peeking the same tick.
+            lock (_queue)
             {
-                _queue.TryDequeue(out var _);
+                while (_queue.TryPeek(out TickData tickData) && tickData.Time < thresholdTime)
+                {
+                    _queue.TryDequeue(out var _);
+                }
             }
         }
     }

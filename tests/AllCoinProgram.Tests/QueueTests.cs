@@ -30,6 +30,23 @@ namespace AllCoinProgram.Tests
 
             Assert.Equal(new[] { "A start", "A end", "B", "C" }, log);
         }
+
+        [Fact]
+        public async Task AnItemThatThrowsNeitherStopsTheItemsAfterItNorLaterWork()
+        {
+            var log = new List<string>();
+            var gate = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
+
+            Task first = AsyncTaskManager.EnqueueTaskAsync(() => gate.Task);
+            _ = AsyncTaskManager.EnqueueTaskAsync(() => throw new InvalidOperationException("load failed"));
+            _ = AsyncTaskManager.EnqueueTaskAsync(() => { log.Add("C"); return Task.CompletedTask; });
+
+            gate.SetResult();
+            await first;
+            await AsyncTaskManager.EnqueueTaskAsync(() => { log.Add("D"); return Task.CompletedTask; });
+
+            Assert.Equal(new[] { "C", "D" }, log);
+        }
     }
 
     public class TickDataQueueTests
