@@ -58,6 +58,7 @@ namespace AllCoinProgram
                     if (languageSelectionWindow.DoNotAskAgain == true)
                     {
                         CMN_VAR.SavedConfig.DoNotAskAgain = true;
+                        CMN_VAR.SavedConfig.LanguageMode = languageSelectionWindow.SelectedLanguage;
                         string UpdateConfigData = JsonConvert.SerializeObject(CMN_VAR.SavedConfig, Formatting.Indented);
                         string saveConfigFilePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory + "\\", WsClientLib.GetClientData.ProgramName, $"SavedConfig.json");
 
@@ -655,6 +656,8 @@ namespace AllCoinProgram
 
                 // ViewMd_Config에 전달하기 전에 ohlc 의 시장가격에대한 해당하는 거래소의 기준가격을 대입
                 AdjustStandardPrice(config, ref ohlc);
+                config.Standard = ohlc.Open;
+                config.ChangePercent = CMN_FUNC.CalculateChangeRate(ohlc.Open, ohlc.Close);
 
                 CMN_VAR.ListviewData.Add(config);
                 CMN_VAR.ListData.TryAdd(coinNameLabel, config);
@@ -684,7 +687,19 @@ namespace AllCoinProgram
                 {
                     // ohlc.DateTime is Seoul time (UTC+9), Open is the day's starting price and
                     // Close is the last traded price.
-                    var ohlc = BinanceAPI_WithoutKey.GetTodayOHLC(coinName, futures); // ohlc.DateTime = 서울타임 +9시간 , ohlc.Open = 하루시작가격, ohlc.Close = 마지막 체결 가격 (=현재가격)
+                    OHLC ohlc;
+                    try
+                    {
+                        ohlc = BinanceAPI_WithoutKey.GetTodayOHLC(coinName, futures); // ohlc.DateTime = 서울타임 +9시간 , ohlc.Open = 하루시작가격, ohlc.Close = 마지막 체결 가격 (=현재가격)
+                    }
+                    catch (Exception ex)
+                    {
+                        // A coin whose OHLC cannot be had still queues an item, so the count
+                        // below reaches the list's length and the wait ends.
+                        Console.WriteLine($"InitBinanceUSDT(futures:{futures}) [{coinName}] {ex.Message}");
+                        threadSafeQueue.Enqueue(() => { });
+                        return;
+                    }
 
                     // 초기데이터 UI Main Thread 큐 대입
                     threadSafeQueue.Enqueue(() =>
@@ -780,6 +795,8 @@ namespace AllCoinProgram
                                     );
                     // ViewMd_Config에 전달하기 전에 ohlc 의 시장가격에대한 해당하는 거래소의 기준가격을 대입
                     AdjustStandardPrice(config, ref ohlc);
+                    config.Standard = ohlc.Open;
+                    config.ChangePercent = CMN_FUNC.CalculateChangeRate(ohlc.Open, ohlc.Close);
 
                     CMN_VAR.ListviewData.Add(config);
                     CMN_VAR.ListData.TryAdd(coinName_Label, config);

@@ -345,8 +345,9 @@ namespace AllCoinProgram
 
             var time = CMN_FUNC.UtcToLocalTime((long)ret["E"]);
 
-            // "m" is Binance's buyer-is-maker flag, stored as LastTradeType.
-            vm.LastTradeType = ret["m"].ToString().ToLower() == "true" ? true : false;
+            // "m" is Binance's buyer-is-maker flag: true means the taker sold, so the trade is a
+            // sell (LastTradeType false).
+            vm.LastTradeType = ret["m"].ToString().ToLower() == "true" ? false : true;
             vm.LastTradeVolume = Decimal.Parse(ret["q"].ToString());
             vm.LastTickDateTime = time;
             vm.CurrentPrice = price;
@@ -692,7 +693,7 @@ namespace AllCoinProgram
                         time = (new DateTime(kstTime.Year, kstTime.Month, kstTime.Day, kstTime.Hour, kstTime.Minute, 0)).AddMinutes(HourToMin * -1);
                     }
 
-                    var ToTime = FromTime - (60 * 1000 * (500 * cnt));
+                    var ToTime = FromTime - (60L * 1000 * (500 * cnt));
 
                     var url = "https://api.binance.com/api/v3/klines";
                     if (futures)
@@ -798,7 +799,7 @@ namespace AllCoinProgram
         private async Task StartChart(ViewMd_Config vm, int hours, int maxReq = 100)
         {
             //지난 xx시간 차트 가져오기
-            await Task.Run(() =>
+            await Task.Run(async () =>
             {
 
                 var suffix = "_선물";
@@ -822,26 +823,25 @@ namespace AllCoinProgram
                 }
                 else if (vm.FullPath == DF.OKX)
                 {
-                    GetokxOHLC_BackHours(vm, hours, vm.GraphLineKey.EndsWith(suffix));
+                    await GetokxOHLC_BackHours(vm, hours, vm.GraphLineKey.EndsWith(suffix));
                 }
                 else if (vm.FullPath == DF.BYBIT)
                 {
-                    GetBybitOHLC_BackHours(vm, hours, vm.GraphLineKey.EndsWith(suffix));
+                    await GetBybitOHLC_BackHours(vm, hours, vm.GraphLineKey.EndsWith(suffix));
                 }
                 else if (vm.FullPath == DF.BITGET)
                 {
-                    GetBitgetOHLC_BackHours(vm, hours, vm.GraphLineKey.EndsWith(suffix));
+                    await GetBitgetOHLC_BackHours(vm, hours, vm.GraphLineKey.EndsWith(suffix));
                 }
             });
         }
 
         /// <summary>
         /// Loads one-minute Bitget candles from StandardDateTime up to now and draws them as a
-        /// percentage change from the first candle's open. Being async void, StartChart's await
-        /// ends at the first await in here, before loading finishes, and exceptions are only
-        /// written to the console.
+        /// percentage change from the first candle's open. StartChart awaits it, so its queued
+        /// load ends only when the history is in; exceptions are only written to the console.
         /// </summary>
-        private async void GetBitgetOHLC_BackHours(ViewMd_Config vm, int hours, bool futures = false, int maxReq = 100)
+        private async Task GetBitgetOHLC_BackHours(ViewMd_Config vm, int hours, bool futures = false, int maxReq = 100)
         {
             try
             {
@@ -861,7 +861,7 @@ namespace AllCoinProgram
                 string min = futures ? "m" : "min";
                 DateTime scanningTime = vm.StandardDateTime.AddMinutes(-1);
 
-                HttpClient client = new HttpClient();
+                using HttpClient client = new HttpClient();
                 while (apiCount < maxReq)
                 {
                     string url = $"https://api.bitget.com/api/v2/{instrumentType}/market/candles?symbol={coinName}&granularity=1{min}&limit={addMin}";
@@ -955,9 +955,9 @@ namespace AllCoinProgram
         /// Same paging scheme as the Bitget loader, but the end time is passed as "end" and the
         /// category is "linear" for futures or "spot".
         /// </summary>
-        private async void GetBybitOHLC_BackHours(ViewMd_Config vm, int hours, bool futures = false, int maxReq = 100)
+        private async Task GetBybitOHLC_BackHours(ViewMd_Config vm, int hours, bool futures = false, int maxReq = 100)
         {
-            HttpClient client = new HttpClient();
+            using HttpClient client = new HttpClient();
             try
             {
                 int addMin = 1000;
@@ -1053,9 +1053,9 @@ namespace AllCoinProgram
         /// Same paging scheme with 300-minute pages; the first page end is StandardDateTime plus
         /// 300 minutes, with no one-minute offset.
         /// </summary>
-        private async void GetokxOHLC_BackHours(ViewMd_Config vm, int hours, bool futures = false, int maxReq = 100)
+        private async Task GetokxOHLC_BackHours(ViewMd_Config vm, int hours, bool futures = false, int maxReq = 100)
         {
-            HttpClient client = new HttpClient();
+            using HttpClient client = new HttpClient();
             try
             {
                 int addMin = 300;
@@ -1177,8 +1177,8 @@ namespace AllCoinProgram
 
                     var outcoming = client.DownloadString(url);
 
-                    // The loop never requests again unless rate-limited, so later passes parse the
-                    // same response; it only ends on Timecheck or after maxReq passes.
+                    // The loop repeats only to refetch a rate-limited reply; the first response
+                    // that parses is walked once and ends it.
                     while (cnttest < maxReq)
                     {
                         // A rate-limit reply is refetched after 300 ms, and this retry is not
@@ -1255,13 +1255,9 @@ namespace AllCoinProgram
                             }
                         }
 
-                        if (Timecheck)
-                        {
-                            break;
-                        }
-
-                        Thread.Sleep(200);
-                        cnttest++;
+                        // The response is not fetched again, so one walk has used all it holds,
+                        // also when it has no candle at or before StandardDateTime.
+                        break;
                     }
 
 

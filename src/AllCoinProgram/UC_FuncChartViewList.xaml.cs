@@ -373,7 +373,7 @@ namespace AllCoinProgram
                     {
                         foreach (ViewMd_Config config in listViewData)
                         {
-                            string key = config.GraphLineKey;
+                            string key = config.GraphLineKey ?? "";
                             // Prefix match ignoring case; an empty box shows every row.
                             if (string.IsNullOrEmpty(searchText))
                             {

@@ -72,6 +72,8 @@ namespace AllCoinProgram
             NextDataIndex = new Dictionary<string, int>();
 
             vLinesForText = new List<ScottPlot.Plottable.VLine>();
+            // The crosshair belongs to the old plot, so SetCrossHair adds a new one to this plot.
+            CrossHair = null;
 
             // Clears the host grid so a second InitWpfPlot does not stack two plot controls.
             x_gridWpfPlot.Children.Clear();
@@ -401,26 +403,22 @@ namespace AllCoinProgram
                 // Zero marks an unwritten slot in the preallocated arrays, so it is filtered out
                 // before taking limits; a real X of exactly zero would be filtered too.
                 var allValues = GraphXposDic.Values.SelectMany(arr => arr).Where(x => x != 0);
-                if (allValues.Any())
+                // The TextBox takes typed digits only and refills "1" when cleared, but pasted
+                // text or a number too long for an int does not parse: the view is then left as
+                // it is.
+                if (allValues.Any() && int.TryParse(x_FixMinTb.Text, out int fixMin))
                 {
                     var xMin = allValues.Min();
                     var xMax = allValues.Max();
 
 
-                    // The TextBox accepts digits only and refills "1" when cleared, but the
-                    // buttons can still bring it to zero or below; int.Parse throws here on text
-                    // that does not fit in an int.
-                    int fixMin = int.Parse(x_FixMinTb.Text);
                     // Start of the window, fixMin minutes before now. Example: fixMin=5 puts the
                     // left edge 300 seconds back.
                     var atMinuteAgo = DateTime.Now.AddSeconds(-1 * (fixMin * 60)).ToOADate();
-                    // The index is counted over all series joined end to end, then reused as a
-                    // Skip count inside each series' Y array, so it lines up with the time only
-                    // when a single series exists. If no X is newer than the window start, it is
-                    // -1, and Skip(-1) skips nothing.
-                    var fixMinAgoIndex = allValues.Select((value, idx) => new { Value = value, Index = idx }).FirstOrDefault(item => item.Value > atMinuteAgo)?.Index ?? -1;
-
-                    var allYValues = GraphYposDic.Values.SelectMany(arr => arr.Skip(fixMinAgoIndex).Where(x => x != 0));
+                    // Each series skips its own Y values up to its first X inside the window. If
+                    // none of its X is newer than the window start, the index is -1, and Skip(-1)
+                    // skips nothing.
+                    var allYValues = GraphYposDic.SelectMany(kv => kv.Value.Skip(Array.FindIndex(GraphXposDic[kv.Key], x => x > atMinuteAgo)).Where(x => x != 0));
                     // DefaultIfEmpty gives 0 when no Y survives the filter, so yMin and yMax are
                     // both 0 and the yMin < yMax check below skips the axis update.
                     var yMin = allYValues.DefaultIfEmpty().Min();
@@ -453,9 +451,9 @@ namespace AllCoinProgram
             {
                 var xMin = allValues.Min();
                 var xMax = allValues.Max();
-                // Unlike the X values, zeros from unfilled slots are kept here, so while any
-                // buffer is not full, yMin is at most 0.
-                var allYValues = GraphYposDic.Values.SelectMany(arr => arr);
+                // Only the filled slots of each series count, so the zeros of a buffer that is
+                // not yet full do not pull yMin to 0.
+                var allYValues = GraphYposDic.SelectMany(kv => kv.Value.Take(NextDataIndex[kv.Key]));
                 var yMin = allYValues.Min();
                 var yMax = allYValues.Max();
 
@@ -528,6 +526,7 @@ namespace AllCoinProgram
             if (int.TryParse(x_FixMinTb.Text, out int value))
             {
                 value--;
+                if (value <= 0) value = 1;
                 x_FixMinTb.Text = value.ToString();
             }
         }
