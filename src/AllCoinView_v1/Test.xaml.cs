@@ -12,6 +12,10 @@ namespace AllCoinView_v1
         private readonly Random _random;
         private Dictionary<string, BarPlot> _barPlots;
         /// <summary>
+        /// Each series' own colour, given back once its anomaly has passed.
+        /// </summary>
+        private readonly Dictionary<string, System.Drawing.Color> _baseColors = new Dictionary<string, System.Drawing.Color>();
+        /// <summary>
         /// Each stock holds 100 samples; only the top 10 are drawn.
         /// </summary>
         private readonly Dictionary<string, double[]> _stockData;
@@ -50,6 +54,7 @@ namespace AllCoinView_v1
                 barPlot.PositionOffset = index * 0.25;
                 barPlot.FillColor = colors[index % colors.Length];
                 _barPlots.Add(stock, barPlot);
+                _baseColors.Add(stock, barPlot.FillColor);
                 index++;
             }
 
@@ -63,6 +68,7 @@ namespace AllCoinView_v1
             var timer = new DispatcherTimer { Interval = TimeSpan.FromSeconds(1) };
             timer.Tick += TimerElapsed;
             timer.Start();
+            Closed += (sender, e) => timer.Stop();
         }
 
         /// <summary>
@@ -94,7 +100,7 @@ namespace AllCoinView_v1
                 // from their mean; e.g. mean 90, deviation 4, a 99 gives z 2.25.
                 var barPlot = _barPlots[stock];
                 barPlot.Values = _topValues;
-                barPlot.FillColor = anomaly ? System.Drawing.Color.Red : barPlot.FillColor; // 이상치일 경우 빨간색으로 변경
+                barPlot.FillColor = anomaly ? System.Drawing.Color.Red : _baseColors[stock]; // 이상치일 경우 빨간색으로 변경
             }
 
             // 전체 그래프 갱신
