@@ -656,8 +656,6 @@ namespace AllCoinProgram
 
                 // ViewMd_Config에 전달하기 전에 ohlc 의 시장가격에대한 해당하는 거래소의 기준가격을 대입
                 AdjustStandardPrice(config, ref ohlc);
-                config.Standard = ohlc.Open;
-                config.ChangePercent = CMN_FUNC.CalculateChangeRate(ohlc.Open, ohlc.Close);
 
                 CMN_VAR.ListviewData.Add(config);
                 CMN_VAR.ListData.TryAdd(coinNameLabel, config);
@@ -795,8 +793,6 @@ namespace AllCoinProgram
                                     );
                     // ViewMd_Config에 전달하기 전에 ohlc 의 시장가격에대한 해당하는 거래소의 기준가격을 대입
                     AdjustStandardPrice(config, ref ohlc);
-                    config.Standard = ohlc.Open;
-                    config.ChangePercent = CMN_FUNC.CalculateChangeRate(ohlc.Open, ohlc.Close);
 
                     CMN_VAR.ListviewData.Add(config);
                     CMN_VAR.ListData.TryAdd(coinName_Label, config);
@@ -864,6 +860,11 @@ namespace AllCoinProgram
                     }
                     break;
             }
+
+            // The row was built from the open before this adjustment, so it takes the adjusted
+            // open too, as the chart row built from ohlc does.
+            vm.Standard = ohlc.Open;
+            vm.ChangePercent = CMN_FUNC.CalculateChangeRate(ohlc.Open, ohlc.Close);
         }
         private void InitUpbitKRW(List<string> krwList)
         {
